@@ -109,8 +109,7 @@ namespace _3DPhotoMaker
 
             listener.Hold += new EventHandler<GestureEventArgs>(listener_Hold);
 
-            // These are static events. They stay subscribed after the page is left, because
-            // nothing here removes them.
+            // These are static events. OnNavigatedFrom removes them when the page is left.
             Microsoft.Devices.CameraButtons.ShutterKeyHalfPressed += this.CameraButtons_ShutterKeyHalfPressed;
 
             Microsoft.Devices.CameraButtons.ShutterKeyPressed += this.CameraButtons_ShutterKeyPressed;
@@ -504,6 +503,15 @@ namespace _3DPhotoMaker
         private void camera_CaptureCompleted(object sender, CameraOperationCompletedEventArgs e)
         {
             isCaptureCompleted = true;
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            Microsoft.Devices.CameraButtons.ShutterKeyHalfPressed -= this.CameraButtons_ShutterKeyHalfPressed;
+
+            Microsoft.Devices.CameraButtons.ShutterKeyPressed -= this.CameraButtons_ShutterKeyPressed;
+
+            Microsoft.Devices.CameraButtons.ShutterKeyReleased -= this.CameraButtons_ShutterKeyReleased;
         }
 
 

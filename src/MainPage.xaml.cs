@@ -520,7 +520,7 @@ namespace _3DPhotoMaker
                 }
                 if (_camera.IsFlashModeSupported(FlashMode.RedEyeReduction))
                 {
-                    flashModes += "Red Eye Reduction ";
+                    flashModes += "RedEyeReduction ";
                 }
 
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;

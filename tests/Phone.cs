@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using PhoneHost;
 using Xunit;
 
@@ -57,6 +60,64 @@ namespace Tests
                 host.Command(command);
             }
             return Output.Substring(start);
+        }
+    
+        public static Color Rgb(byte r, byte g, byte b)
+        {
+            return new Color { A = 255, R = r, G = g, B = b };
+        }
+
+        /// <summary>
+        /// Writes a JPEG whose top half is one colour and bottom half another; returns its path.
+        /// </summary>
+        public static string Picture(string name, int width, int height, Color top, Color bottom)
+        {
+            WriteableBitmap bitmap = new WriteableBitmap(width, height);
+            for (int y = 0; y < height; y++)
+            {
+                for (int x = 0; x < width; x++)
+                {
+                    bitmap.SetPixel(x, y, y < height / 2 ? top : bottom);
+                }
+            }
+            string path = Path.Combine(Path.GetTempPath(), name + ".jpg");
+            using (FileStream file = File.Create(path))
+            {
+                bitmap.SaveJpeg(file, width, height, 0, 100);
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// The picture stored under that path of the app's isolated store.
+        /// </summary>
+        public static WriteableBitmap Stored(string path)
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (Stream stream = store.OpenFile(path, FileMode.Open))
+            {
+                BitmapImage image = new BitmapImage();
+                image.SetSource(stream);
+                return new WriteableBitmap(image);
+            }
+        }
+
+        /// <summary>
+        /// The picture that the named image of the page shown shows.
+        /// </summary>
+        public static WriteableBitmap Shown(this Host host, string image)
+        {
+            return new WriteableBitmap((BitmapSource)((Image)host.Page.FindName(image)).Source);
+        }
+
+        /// <summary>
+        /// The colours match, within what JPEG changes.
+        /// </summary>
+        public static void Near(Color expected, Color actual)
+        {
+            Assert.InRange(actual.R, expected.R - 12, expected.R + 12);
+            Assert.InRange(actual.G, expected.G - 12, expected.G + 12);
+            Assert.InRange(actual.B, expected.B - 12, expected.B + 12);
         }
     }
 }

@@ -121,6 +121,7 @@ namespace Microsoft.Devices
         public void CaptureImage()
         {
             Check();
+            Console.WriteLine("[Camera] capture at " + resolution.Width + "x" + resolution.Height + ", flash " + flashMode);
             WriteableBitmap frame = SceneFrame().Rotate(270).Resize((int)resolution.Width, (int)resolution.Height, WriteableBitmapExtensions.Interpolation.Bilinear);
             Raise(CaptureThumbnailAvailable, Ready(frame.Resize(320, 240, WriteableBitmapExtensions.Interpolation.Bilinear)));
             Raise(CaptureImageAvailable, Ready(frame));
