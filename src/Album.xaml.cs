@@ -74,9 +74,7 @@ namespace _3DPhotoMaker
                 thumbnail = thumbnail.Crop((thumbnail.PixelWidth * 130 / thumbnail.PixelHeight - 130) / 2, 0, 130, 130);
                 // Turns the square back to portrait orientation to match the saved pictures.
                 thumbnail = thumbnail.Rotate(90);
-                // OpenOrCreate does not truncate, so a shorter JPEG written over an older, longer
-                // file keeps the old tail bytes.
-                using (IsolatedStorageFileStream ISFS = ISF.OpenFile(Path.Combine(Path.Combine("Thumbnails", "My 3D Photos"), "3DPhotoMakerThumbnail" + count + ".jpg"), FileMode.OpenOrCreate))
+                using (IsolatedStorageFileStream ISFS = ISF.OpenFile(Path.Combine(Path.Combine("Thumbnails", "My 3D Photos"), "3DPhotoMakerThumbnail" + count + ".jpg"), FileMode.Create))
                 {
                     thumbnail.SaveJpeg(ISFS, thumbnail.PixelWidth, thumbnail.PixelHeight, 0, 100);
                 }
@@ -96,11 +94,11 @@ namespace _3DPhotoMaker
                     settings["lastSaved"] = false;
 
                 settings.Save();
-                using (IsolatedStorageFileStream ISFS = ISF.OpenFile(Path.Combine(Path.Combine("Photos", "My 3D Photos"), "3DPhotoMakerLeft" + count + ".jpg"), FileMode.OpenOrCreate))
+                using (IsolatedStorageFileStream ISFS = ISF.OpenFile(Path.Combine(Path.Combine("Photos", "My 3D Photos"), "3DPhotoMakerLeft" + count + ".jpg"), FileMode.Create))
                 {
                     wbmpLeft.SaveJpeg(ISFS, wbmpLeft.PixelWidth, wbmpLeft.PixelHeight, 0, 100);
                 }
-                using (IsolatedStorageFileStream ISFS = ISF.OpenFile(Path.Combine(Path.Combine("Photos", "My 3D Photos"), "3DPhotoMakerRight" + count + ".jpg"), FileMode.OpenOrCreate))
+                using (IsolatedStorageFileStream ISFS = ISF.OpenFile(Path.Combine(Path.Combine("Photos", "My 3D Photos"), "3DPhotoMakerRight" + count + ".jpg"), FileMode.Create))
                 {
                     wbmpRight.SaveJpeg(ISFS, wbmpRight.PixelWidth, wbmpRight.PixelHeight, 0, 100);
                 }
