@@ -625,7 +625,7 @@ namespace _3DPhotoMaker
                         // The render is written to a temporary JPEG at quality 100 with no
                         // rotation. It is then reopened read-only, because
                         // MediaLibrary.SavePicture takes a stream.
-                        using (IsolatedStorageFileStream stream = isoStore.OpenFile(Path.Combine("Temp", "3DPhotoMakerAnaglyph.jpg"), System.IO.FileMode.OpenOrCreate))
+                        using (IsolatedStorageFileStream stream = isoStore.OpenFile(Path.Combine("Temp", "3DPhotoMakerAnaglyph.jpg"), System.IO.FileMode.Create))
                         {
                             anaglyph.SaveJpeg(stream, anaglyph.PixelWidth, anaglyph.PixelHeight, 0, 100);
                         }
@@ -639,7 +639,7 @@ namespace _3DPhotoMaker
  
                     if (ModeSelected == "stereogram")
                     {
-                        using (IsolatedStorageFileStream stream = isoStore.OpenFile(Path.Combine("Temp", "3DPhotoMakerStereogram.jpg"), System.IO.FileMode.OpenOrCreate))
+                        using (IsolatedStorageFileStream stream = isoStore.OpenFile(Path.Combine("Temp", "3DPhotoMakerStereogram.jpg"), System.IO.FileMode.Create))
                         {
                             stereogram.SaveJpeg(stream, stereogram.PixelWidth, stereogram.PixelHeight, 0, 100);
                         }

@@ -45,8 +45,25 @@ namespace Tests
         {
             output = new StringWriter();
             Console.SetOut(output);
-            Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+            Answer(answers);
             return new Host();
+        }
+
+        /// <summary>
+        /// The next input lines that the phone's dialogs read.
+        /// </summary>
+        public static void Answer(params string[] answers)
+        {
+            Console.SetIn(new StringReader(string.Join("\n", answers) + "\n"));
+        }
+
+        /// <summary>
+        /// Makes a pair of the two pictures on the album page; MainPage then shows it.
+        /// </summary>
+        public static void MakePair(this Host host, string left, string right)
+        {
+            Answer(left, right);
+            host.Run("tap album", "tap LeftImage", "tap RIghtImage", "tap Make3DPhoto");
         }
 
         /// <summary>
