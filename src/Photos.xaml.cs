@@ -33,7 +33,7 @@ namespace _3DPhotoMaker
                     {
 
 
-                        FileNames = isStore.GetFileNames(Path.Combine(Path.Combine("Thumbnails", "My 3D Photos"), "*.*"));
+                        FileNames = isStore.GetFileNames(Path.Combine(Path.Combine("Thumbnails", "My 3D Photos"), "*.*")).OrderBy(fileName => int.Parse(GetFileNumber(fileName))).ToArray();
                         
                         
                         int ct = FileNames.Count();
@@ -42,9 +42,9 @@ namespace _3DPhotoMaker
                         IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
 
                         // While lastSaved is false a pair is being written, and the newest
-                        // thumbnail is skipped. This relies on the name order from GetFileNames
-                        // putting that file last. With no files the count becomes -1, and the loop
-                        // does not run.
+                        // thumbnail is skipped. The names are ordered by their number, which puts
+                        // that file last. With no files the count becomes -1, and the loop does
+                        // not run.
                         if ((settings.Contains("lastSaved")) && !(bool)(settings["lastSaved"]))
                         {
                             ct = FileNames.Count()-1;

@@ -229,7 +229,7 @@ namespace PhoneHost
             else if (element is ItemsControl)
             {
                 ItemsControl list = (ItemsControl)element;
-                Console.WriteLine("  list" + name + ": " + list.Items.Count + " items, selected " + list.SelectedIndex + " " + string.Join(", ", list.Items.OfType<string>()));
+                Console.WriteLine("  list" + name + ": " + list.Items.Count + " items, selected " + (list.SelectedIndex + " " + string.Join(", ", list.Items.OfType<string>())).TrimEnd());
             }
             else if (element is Image)
             {
