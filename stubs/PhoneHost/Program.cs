@@ -148,6 +148,11 @@ namespace PhoneHost
             else
             {
                 ApplicationBarMenuItem item = AppBarItem(element, name);
+                if (item == null)
+                {
+                    Console.WriteLine("Nothing named " + name + " on " + Page.GetType().Name);
+                    return;
+                }
                 Enabled(item.IsEnabled, name);
                 item.RaiseClick();
             }
@@ -155,7 +160,8 @@ namespace PhoneHost
 
         private void Hold(string name)
         {
-            if (!GestureService.GetGestureListener((UIElement)Page.FindName(name)).RaiseHold())
+            UIElement element = Page.FindName(name) as UIElement;
+            if (element == null || !GestureService.GetGestureListener(element).RaiseHold())
             {
                 Console.WriteLine(name + " takes no hold");
             }
@@ -170,18 +176,13 @@ namespace PhoneHost
         }
 
         /// <summary>
-        /// The app bar button or menu item that is the element, or whose text is the name.
+        /// The app bar button or menu item that is the element, or whose text is the name; or null.
         /// </summary>
         private ApplicationBarMenuItem AppBarItem(object element, string name)
         {
-            ApplicationBarMenuItem item = Page.ApplicationBar == null ? null : Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>()
+            return Page.ApplicationBar == null ? null : Page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>()
                 .Concat(Page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>())
                 .FirstOrDefault(i => i == element || i.Text == name);
-            if (item == null)
-            {
-                throw new ArgumentException("Nothing named " + name + " on " + Page.GetType().Name);
-            }
-            return item;
         }
 
         /// <summary>

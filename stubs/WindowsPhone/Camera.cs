@@ -10,7 +10,7 @@ using System.Windows.Media.Imaging;
 
 namespace Microsoft.Devices
 {
-    public enum CameraType { Primary, FrontFacing }
+    public enum CameraType { Primary }
 
     public enum FlashMode { On = 1, Off = 2, Auto = 3, RedEyeReduction = 4 }
 

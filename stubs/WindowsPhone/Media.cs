@@ -110,7 +110,7 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache, BackgroundCreation }
+    public enum BitmapCreateOptions { None }
 
     public class BitmapImage : BitmapSource
     {

@@ -20,12 +20,6 @@ namespace System.Windows.Navigation
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri)
-        {
-            Uri = uri;
-        }
-
-        public Uri Uri { get; private set; }
     }
 
     public class NavigationContext
@@ -124,7 +118,7 @@ namespace Microsoft.Phone.Controls
             {
                 if (NavigationFailed != null)
                 {
-                    NavigationFailed(this, new NavigationFailedEventArgs(source));
+                    NavigationFailed(this, new NavigationFailedEventArgs());
                 }
                 return;
             }

@@ -7,7 +7,7 @@ using System.Windows;
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum TaskResult { None, OK, Cancel }
+    public enum TaskResult { OK, Cancel }
 
     public class TaskEventArgs : EventArgs
     {

@@ -40,7 +40,7 @@ namespace System.Windows
         /// </summary>
         public bool RaiseUnhandledException(Exception exception)
         {
-            ApplicationUnhandledExceptionEventArgs args = new ApplicationUnhandledExceptionEventArgs(exception);
+            ApplicationUnhandledExceptionEventArgs args = new ApplicationUnhandledExceptionEventArgs();
             if (UnhandledException != null)
             {
                 UnhandledException(this, args);
@@ -51,13 +51,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception exception)
-        {
-            ExceptionObject = exception;
-        }
-
-        public Exception ExceptionObject { get; private set; }
-
         public bool Handled { get; set; }
     }
 
@@ -70,7 +63,7 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     public static class MessageBox
     {
