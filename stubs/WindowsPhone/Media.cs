@@ -2,7 +2,6 @@
 // extensions and SaveJpeg. Decoding and encoding hand on to StbImageSharp and StbImageWriteSharp.
 using System;
 using System.IO;
-using System.Windows.Threading;
 using Microsoft.Devices;
 using StbImageSharp;
 using StbImageWriteSharp;
