@@ -116,6 +116,7 @@ namespace _3DPhotoMaker
             {
                 bmp = new BitmapImage();
                 bmp.SetSource(e.ChosenPhoto);
+                e.ChosenPhoto.Dispose();
                 
                 if (isLeftImage)
                 {

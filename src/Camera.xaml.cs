@@ -204,9 +204,11 @@ namespace _3DPhotoMaker
                     ImageSide.Text = "Right Image";
 
                     WriteableBitmap BMP;
-                    // A second bitmap is decoded from the same stream to make the rotated guide
-                    // image. LeftImage is kept unrotated until it is saved.
+                    // A second bitmap is decoded from the same stream, read again from its
+                    // start, to make the rotated guide image. LeftImage is kept unrotated until it
+                    // is saved.
                     BitmapImage tmpLeftImage = new BitmapImage();
+                    e.ImageStream.Seek(0, SeekOrigin.Begin);
                     tmpLeftImage.SetSource(e.ImageStream);
                     BMP = new WriteableBitmap(tmpLeftImage);
 
@@ -298,6 +300,7 @@ namespace _3DPhotoMaker
 
                     }
                 }
+                e.ImageStream.Dispose();
             });
 
         }
@@ -375,6 +378,7 @@ namespace _3DPhotoMaker
                         }
                     }
                 }
+                e.ImageStream.Dispose();
             });
         }
 
@@ -392,8 +396,8 @@ namespace _3DPhotoMaker
             {
 
                 camera.CaptureImage();
-                // Stays false until CaptureCompleted. While it is false, a tap captures without
-                // focusing first.
+                // Stays false until CaptureCompleted. While it is false, a tap or hold does
+                // nothing.
                 isCaptureCompleted = false;
 
 
@@ -408,8 +412,8 @@ namespace _3DPhotoMaker
         {
             if (cameraInitialized)
             {
-                // Focus is skipped when it is not supported or when a capture is still in
-                // progress. In that case the picture is taken at once.
+                // Focus is skipped when it is not supported, and the picture is taken at once. A
+                // tap while a capture is still in progress does nothing.
                 if ((camera.IsFocusSupported) && ((isCaptureCompleted)))
                 {
                     camera.Focus();
@@ -419,7 +423,7 @@ namespace _3DPhotoMaker
 
 
                 }
-                else
+                else if (isCaptureCompleted)
                 {
                     camera.CaptureImage();
                     isCaptureCompleted = false;
@@ -440,7 +444,7 @@ namespace _3DPhotoMaker
                     capture = true;
                 }
 
-                else
+                else if (isCaptureCompleted)
                 {
                     camera.CaptureImage();
                     isCaptureCompleted = false;
@@ -471,9 +475,9 @@ namespace _3DPhotoMaker
             if (cameraInitialized)
             {
                 Focus.Visibility = System.Windows.Visibility.Collapsed;
-                // isFocus is cleared when autofocus completes, so focus is cancelled only when it
-                // is not in progress. A half-press that is still focusing is left to run.
-                if (!isFocus)
+                // isFocus is cleared when autofocus completes. A half-press that is still focusing
+                // is cancelled before the capture.
+                if (isFocus)
                 {
                     camera.CancelFocus();
                     isFocus = false;
@@ -491,7 +495,7 @@ namespace _3DPhotoMaker
             if (cameraInitialized)
             {
                 Focus.Visibility = System.Windows.Visibility.Collapsed;
-                if (!isFocus)
+                if (isFocus)
                 {
                     camera.CancelFocus();
                     isFocus = false;

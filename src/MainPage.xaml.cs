@@ -190,8 +190,9 @@ namespace _3DPhotoMaker
                 }
 
                 // This pair is the newest capture and has not been saved yet. The app bar delete
-                // button is offered for it, and the menu delete is turned off.
-                if (settings.Contains("countPhotos") && settings.Contains("lastSaved") && count == settings["countPhotos"].ToString() && ((bool)settings["lastSaved"] == false))
+                // button is offered for it, and the menu delete is turned off. A sample is never
+                // that pair, even when its number is the same.
+                if (settings.Contains("countPhotos") && settings.Contains("lastSaved") && count == settings["countPhotos"].ToString() && ((bool)settings["lastSaved"] == false) && isSample == null)
                 {
                     ApplicationBarIconButton DeleteAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
                     DeleteAppBarButton.IsEnabled = true;
@@ -612,6 +613,12 @@ namespace _3DPhotoMaker
             if (settings.Contains("3DModeSelected"))
             {
                 ModeSelected = settings["3DModeSelected"].ToString();
+                // Nothing is written while the view's render is not made yet, as when a sample is
+                // still loading or the pair's files were missing.
+                if ((ModeSelected == "anaglyph" && anaglyph == null) || (ModeSelected == "stereogram" && stereogram == null))
+                {
+                    return;
+                }
  
                 using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                 {

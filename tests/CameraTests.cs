@@ -1,10 +1,14 @@
+using System;
 using System.IO.IsolatedStorage;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using _3DPhotoMaker;
 using Microsoft.Devices;
+using Microsoft.Phone.Controls;
 using PhoneHost;
 using Xunit;
 
@@ -43,7 +47,17 @@ namespace Tests
             Phone.Install();
             Host host = Phone.Start();
             PhotoCamera.Scene = Phone.Picture("sceneA", 480, 640, RedTop, GreenBottom);
-            host.Run("tap camera", "tap cameraView");
+            host.Run("tap camera");
+            // A tap while the capture is in progress takes no picture.
+            PhotoCamera camera = (PhotoCamera)typeof(Camera).GetField("camera", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host.Page);
+            EventHandler<ContentReadyEventArgs> tapAgain = null;
+            tapAgain = (sender, e) =>
+            {
+                camera.CaptureThumbnailAvailable -= tapAgain;
+                GestureService.GetGestureListener((UIElement)host.Page.FindName("cameraView")).RaiseTap();
+            };
+            camera.CaptureThumbnailAvailable += tapAgain;
+            Assert.Single(Regex.Matches(host.Run("tap cameraView"), "Camera\\] capture"));
             Assert.Equal("Right Image", ((TextBlock)host.Page.FindName("ImageSide")).Text);
             Assert.NotNull(((Image)host.Page.FindName("Ghost")).Source);
             WriteableBitmap thumbnail = Phone.Stored("Thumbnails/My 3D Photos/3DPhotoMakerThumbnail0.jpg");

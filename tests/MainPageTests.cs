@@ -132,6 +132,12 @@ namespace Tests
             }
             Phone.Near(Phone.Rgb(Red.R, Blue.G, Blue.B), new WriteableBitmap(picture).GetPixel(240, 100));
             File.Delete(path);
+
+            // Export tapped while a sample still loads writes nothing.
+            host.Run("tap photos");
+            host.App.RootFrame.Navigated += (sender, e) => MenuItem(host, 1).RaiseClick();
+            Assert.DoesNotContain("您的3D图片已经保存到相册的 保存的图片里", host.Run("select SampleList 0"));
+            Assert.False(File.Exists(path));
         }
 
         [Fact]

@@ -54,15 +54,18 @@ namespace Tests
         }
 
         [Fact]
-        public void ASampleOpensWithoutDeleteInTheStoredView()
+        public void ASampleOpensWithoutDeleteOrSaveInTheStoredView()
         {
             Phone.Install();
             Host host = Phone.Start();
+            // Pair 0 is made and not saved; sample 0 has its number but is not that pair.
+            host.MakePair(Left, Right);
             host.Run("tap photos");
             Assert.Equal(5, ((ListBox)host.Page.FindName("SampleList")).Items.Count);
-            host.Run("select SampleList 2");
-            Assert.Equal("2", host.Page.NavigationContext.QueryString["count"]);
+            host.Run("select SampleList 0");
+            Assert.Equal("0", host.Page.NavigationContext.QueryString["count"]);
             Assert.False(((ApplicationBarMenuItem)host.Page.ApplicationBar.MenuItems[0]).IsEnabled);
+            Assert.False(((ApplicationBarIconButton)host.Page.ApplicationBar.Buttons[1]).IsEnabled);
             Assert.Equal(480, host.Shown("Photo").PixelWidth);
             Assert.Equal(640, host.Shown("Photo").PixelHeight);
 
