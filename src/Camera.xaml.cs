@@ -62,7 +62,7 @@ namespace _3DPhotoMaker
 
             // Camera setup waits for Loaded so the page's named elements (cameraView, Focus,
             // Ghost) exist when they are used.
-            Loaded += new RoutedEventHandler(MainPage_Loaded);
+            Loaded += new RoutedEventHandler(Page_Loaded);
             Focus.Visibility = System.Windows.Visibility.Collapsed;
 
 
@@ -70,7 +70,7 @@ namespace _3DPhotoMaker
 
 
 
-        private void MainPage_Loaded(object sender, RoutedEventArgs e)
+        private void Page_Loaded(object sender, RoutedEventArgs e)
         {
 
             this.camera = new Microsoft.Devices.PhotoCamera(Microsoft.Devices.CameraType.Primary);
