@@ -60,8 +60,8 @@ namespace _3DPhotoMaker
             Stereogram.IsEnabled = false;
             Wigglegram.IsEnabled = false;
 
-            ApplicationBarIconButton DeleteAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
-            DeleteAppBarButton.IsEnabled = false;
+            ApplicationBarIconButton SaveAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
+            SaveAppBarButton.IsEnabled = false;
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
@@ -189,13 +189,13 @@ namespace _3DPhotoMaker
                         }
                 }
 
-                // This pair is the newest capture and has not been saved yet. The app bar delete
+                // This pair is the newest capture and has not been saved yet. The app bar save
                 // button is offered for it, and the menu delete is turned off. A sample is never
                 // that pair, even when its number is the same.
                 if (settings.Contains("countPhotos") && settings.Contains("lastSaved") && count == settings["countPhotos"].ToString() && ((bool)settings["lastSaved"] == false) && isSample == null)
                 {
-                    ApplicationBarIconButton DeleteAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
-                    DeleteAppBarButton.IsEnabled = true;
+                    ApplicationBarIconButton SaveAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
+                    SaveAppBarButton.IsEnabled = true;
                     ApplicationBarMenuItem DeleteMenuItem = ApplicationBar.MenuItems[0] as ApplicationBarMenuItem;
                     DeleteMenuItem.IsEnabled = false;
                 }
@@ -265,8 +265,8 @@ namespace _3DPhotoMaker
                 settings["countPhotos"] = (int)settings["countPhotos"] + 1;
                 settings["lastSaved"] = true;
                 settings.Save();
-                ApplicationBarIconButton DeleteAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
-                DeleteAppBarButton.IsEnabled = false;
+                ApplicationBarIconButton SaveAppBarButton = ApplicationBar.Buttons[1] as ApplicationBarIconButton;
+                SaveAppBarButton.IsEnabled = false;
                 ApplicationBarMenuItem DeleteMenuItem = ApplicationBar.MenuItems[0] as ApplicationBarMenuItem;
                 DeleteMenuItem.IsEnabled = true;
                 MessageBox.Show("您的3D图片已经保存到我的图片里,点击 文件夹图标查看您的3D图片或例图");
