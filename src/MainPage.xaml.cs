@@ -371,13 +371,13 @@ namespace _3DPhotoMaker
                     return;
                 }
                 WriteableBitmap bitmap = new WriteableBitmap(LeftImage.PixelWidth, LeftImage.PixelHeight);
-                WriteableBitmap LeftWBpmp = new WriteableBitmap(LeftImage);
-                WriteableBitmap RightWBpmp = new WriteableBitmap(RightImage);
-                if (LeftWBpmp.PixelWidth != RightWBpmp.PixelWidth || LeftWBpmp.PixelHeight != RightWBpmp.PixelHeight)
+                WriteableBitmap LeftWBmp = new WriteableBitmap(LeftImage);
+                WriteableBitmap RightWBmp = new WriteableBitmap(RightImage);
+                if (LeftWBmp.PixelWidth != RightWBmp.PixelWidth || LeftWBmp.PixelHeight != RightWBmp.PixelHeight)
                 {
                     // The per-pixel loop indexes both bitmaps with the left image's size, so the
                     // right image is scaled to match first.
-                    RightWBpmp = RightWBpmp.Resize(LeftWBpmp.PixelWidth, LeftWBpmp.PixelHeight, WriteableBitmapExtensions.Interpolation.Bilinear);
+                    RightWBmp = RightWBmp.Resize(LeftWBmp.PixelWidth, LeftWBmp.PixelHeight, WriteableBitmapExtensions.Interpolation.Bilinear);
                 }
 
                 Color c = new Color();
@@ -411,8 +411,8 @@ namespace _3DPhotoMaker
                 {
                     for (int j = 0; j < bitmap.PixelHeight; j++)
                     {
-                        var colorL = LeftWBpmp.GetPixel(i, j);
-                        var colorR = RightWBpmp.GetPixel(i, j);
+                        var colorL = LeftWBmp.GetPixel(i, j);
+                        var colorR = RightWBmp.GetPixel(i, j);
 
                         // Red comes only from the left image. The divide by 1000 turns the weights
                         // into fractions, so a weight of 1000 means a factor of 1.0. For example,
@@ -425,7 +425,7 @@ namespace _3DPhotoMaker
                         // c.B = 50, so the result is (200,100,50): red for the left eye, cyan for
                         // the right.
                         c.B = (byte)(((colorL.R) * Redness[2, 0] + (colorL.G) * Redness[2, 1] + (colorL.B) * Redness[2, 2] + (colorR.R) * Cyanity[2, 0] + (colorR.G) * Cyanity[2, 1] + (colorR.B) * Cyanity[2, 2]) / 1000);
-                        c.A = (byte)255;
+                        c.A = 255;
 
                         bitmap.SetPixel(i, j, c);
                     }
@@ -453,15 +453,15 @@ namespace _3DPhotoMaker
                 // For example, a 640x480 source gives a 480x360 bitmap, and each half-band is 180
                 // pixels high.
                 WriteableBitmap bitmap = new WriteableBitmap(LeftImage.PixelHeight, LeftImage.PixelHeight * LeftImage.PixelHeight / LeftImage.PixelWidth);
-                WriteableBitmap LeftWBpmp = new WriteableBitmap(LeftImage);
-                WriteableBitmap RightWBpmp = new WriteableBitmap(RightImage);
+                WriteableBitmap LeftWBmp = new WriteableBitmap(LeftImage);
+                WriteableBitmap RightWBmp = new WriteableBitmap(RightImage);
                 // Rotate(90) swaps width and height, so a 640x480 source becomes 480 wide by 640
                 // tall. The source rectangle takes a centred band 180 high, starting at y =
                 // (640-180)/2 = 230. That band fills the top half.
-                bitmap.Blit(new Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight / 2), LeftWBpmp.Rotate(90), new Rect(0, (LeftImage.PixelWidth - (bitmap.PixelHeight / 2)) / 2, bitmap.PixelWidth, (bitmap.PixelHeight / 2)));
+                bitmap.Blit(new Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight / 2), LeftWBmp.Rotate(90), new Rect(0, (LeftImage.PixelWidth - (bitmap.PixelHeight / 2)) / 2, bitmap.PixelWidth, (bitmap.PixelHeight / 2)));
                 // The right image takes the same centred band and fills the bottom half, so both
                 // eyes line up vertically.
-                bitmap.Blit(new Rect(0, (bitmap.PixelHeight / 2), bitmap.PixelWidth, (bitmap.PixelHeight / 2)), RightWBpmp.Rotate(90), new Rect(0, (RightImage.PixelWidth - (bitmap.PixelHeight / 2)) / 2, bitmap.PixelWidth, (bitmap.PixelHeight / 2)));
+                bitmap.Blit(new Rect(0, (bitmap.PixelHeight / 2), bitmap.PixelWidth, (bitmap.PixelHeight / 2)), RightWBmp.Rotate(90), new Rect(0, (RightImage.PixelWidth - (bitmap.PixelHeight / 2)) / 2, bitmap.PixelWidth, (bitmap.PixelHeight / 2)));
 
                 stereogram = bitmap;
                 Photo.Source = stereogram;
