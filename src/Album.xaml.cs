@@ -130,12 +130,12 @@ namespace _3DPhotoMaker
                     }
                     // Too wide for 3:4: keep full height and crop the width to height*480/640,
                     // centred. Example: 1200x1600 stays; 1536x1600 gives width 1200 from x=168.
-                    if ((float)wbmpLeft.PixelWidth / (float)wbmpLeft.PixelHeight > 0.75f)
+                    if ((float)wbmpLeft.PixelWidth / wbmpLeft.PixelHeight > 0.75f)
                     {
                         wbmpLeft = wbmpLeft.Crop((wbmpLeft.PixelWidth - wbmpLeft.PixelHeight * 480 / 640) / 2, 0, wbmpLeft.PixelHeight * 480 / 640, wbmpLeft.PixelHeight);
                     }
                     else
-                        if ((float)wbmpLeft.PixelWidth / (float)wbmpLeft.PixelHeight < 0.75f)
+                        if ((float)wbmpLeft.PixelWidth / wbmpLeft.PixelHeight < 0.75f)
                         {
                             wbmpLeft = wbmpLeft.Crop(0, (wbmpLeft.PixelHeight - wbmpLeft.PixelWidth * 640 / 480) / 2, wbmpLeft.PixelWidth, wbmpLeft.PixelWidth * 640 / 480);
                         }
@@ -149,12 +149,12 @@ namespace _3DPhotoMaker
                     {
                         wbmpRight = wbmpRight.Rotate(90);
                     }
-                    if ((float)wbmpRight.PixelWidth / (float)wbmpRight.PixelHeight > 0.75f)
+                    if ((float)wbmpRight.PixelWidth / wbmpRight.PixelHeight > 0.75f)
                     {
                         wbmpRight = wbmpRight.Crop((wbmpRight.PixelWidth - wbmpRight.PixelHeight * 480 / 640) / 2, 0, wbmpRight.PixelHeight * 480 / 640, wbmpRight.PixelHeight);
                     }
                     else
-                        if ((float)wbmpRight.PixelWidth / (float)wbmpRight.PixelHeight < 0.75f)
+                        if ((float)wbmpRight.PixelWidth / wbmpRight.PixelHeight < 0.75f)
                         {
                             wbmpRight = wbmpRight.Crop(0, (wbmpRight.PixelHeight - wbmpRight.PixelWidth * 640 / 480) / 2, wbmpRight.PixelWidth, wbmpRight.PixelWidth * 640 / 480);
                         }

@@ -353,12 +353,12 @@ namespace _3DPhotoMaker
 
                         // Scales the image to a height of 130 and keeps its aspect ratio. Example:
                         // 640x480 gives 640*130/480 = 173 (integer division), so 173x130.
-                        BMP = WriteableBitmapExtensions.Resize(BMP, ((BitmapImage)tmpThumb).PixelWidth * 130 / ((BitmapImage)tmpThumb).PixelHeight, 130, WriteableBitmapExtensions.Interpolation.Bilinear);
+                        BMP = WriteableBitmapExtensions.Resize(BMP, tmpThumb.PixelWidth * 130 / tmpThumb.PixelHeight, 130, WriteableBitmapExtensions.Interpolation.Bilinear);
 
                         // Takes the centred 130x130 square. Example: (173-130)/2 = 21 is the left
                         // offset. This assumes the frame is wider than it is tall, since a
                         // narrower one gives a negative offset.
-                        BMP = WriteableBitmapExtensions.Crop(BMP, (((BitmapImage)tmpThumb).PixelWidth * 130 / ((BitmapImage)tmpThumb).PixelHeight - 130) / 2, 0, 130, 130);
+                        BMP = WriteableBitmapExtensions.Crop(BMP, (tmpThumb.PixelWidth * 130 / tmpThumb.PixelHeight - 130) / 2, 0, 130, 130);
 
                         BMP = WriteableBitmapExtensions.Rotate(BMP, 90);
 
