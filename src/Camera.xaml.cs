@@ -213,7 +213,7 @@ namespace _3DPhotoMaker
                     BMP = new WriteableBitmap(tmpLeftImage);
 
 
-                    BMP = WriteableBitmapExtensions.Rotate(BMP, 90);
+                    BMP = BMP.Rotate(90);
                     Ghost.Source = BMP;
 
                     isLeftImageCaptured = true;
@@ -274,24 +274,24 @@ namespace _3DPhotoMaker
 
                         BMP = new WriteableBitmap(LeftImage);
 
-                        BMP = WriteableBitmapExtensions.Rotate(BMP, 90);
+                        BMP = BMP.Rotate(90);
 
                         using (var ImageStream = isStore.OpenFile(Path.Combine(Path.Combine("Photos", "My 3D Photos"), "3DPhotoMakerLeft" + c + ".jpg"), FileMode.Create))
                         {
                             // Quality 100. The orientation argument 0 leaves the pixels as they
                             // are, because the bitmap has already been rotated.
-                            Extensions.SaveJpeg(BMP, ImageStream, BMP.PixelWidth, BMP.PixelHeight, 0, 100);
+                            BMP.SaveJpeg(ImageStream, BMP.PixelWidth, BMP.PixelHeight, 0, 100);
                         }
 
 
 
                         BMP = new WriteableBitmap(RightImage);
 
-                        BMP = WriteableBitmapExtensions.Rotate(BMP, 90);
+                        BMP = BMP.Rotate(90);
 
                         using (var ImageStream = isStore.OpenFile(Path.Combine(Path.Combine("Photos", "My 3D Photos"), "3DPhotoMakerRight" + c + ".jpg"), FileMode.Create))
                         {
-                            Extensions.SaveJpeg(BMP, ImageStream, BMP.PixelWidth, BMP.PixelHeight, 0, 100);
+                            BMP.SaveJpeg(ImageStream, BMP.PixelWidth, BMP.PixelHeight, 0, 100);
                         }
 
 
@@ -353,21 +353,21 @@ namespace _3DPhotoMaker
 
                         // Scales the image to a height of 130 and keeps its aspect ratio. Example:
                         // 640x480 gives 640*130/480 = 173 (integer division), so 173x130.
-                        BMP = WriteableBitmapExtensions.Resize(BMP, tmpThumb.PixelWidth * 130 / tmpThumb.PixelHeight, 130, WriteableBitmapExtensions.Interpolation.Bilinear);
+                        BMP = BMP.Resize(tmpThumb.PixelWidth * 130 / tmpThumb.PixelHeight, 130, WriteableBitmapExtensions.Interpolation.Bilinear);
 
                         // Takes the centred 130x130 square. Example: (173-130)/2 = 21 is the left
                         // offset. This assumes the frame is wider than it is tall, since a
                         // narrower one gives a negative offset.
-                        BMP = WriteableBitmapExtensions.Crop(BMP, (tmpThumb.PixelWidth * 130 / tmpThumb.PixelHeight - 130) / 2, 0, 130, 130);
+                        BMP = BMP.Crop((tmpThumb.PixelWidth * 130 / tmpThumb.PixelHeight - 130) / 2, 0, 130, 130);
 
-                        BMP = WriteableBitmapExtensions.Rotate(BMP, 90);
+                        BMP = BMP.Rotate(90);
 
 
 
 
                         using (var ImageStream = isStore.OpenFile(Path.Combine(Path.Combine("Thumbnails", "My 3D Photos"), "3DPhotoMakerThumbnail" + c + ".jpg"), FileMode.Create))
                         {
-                            Extensions.SaveJpeg(BMP, ImageStream, BMP.PixelWidth, BMP.PixelHeight, 0, 100);
+                            BMP.SaveJpeg(ImageStream, BMP.PixelWidth, BMP.PixelHeight, 0, 100);
                         }
 
                         isThumbnailCaptured = true;
